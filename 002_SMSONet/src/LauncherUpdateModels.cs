@@ -1,0 +1,40 @@
+using System.Text.Json;
+using System.Text.Json.Serialization;
+
+namespace SMSO.Net;
+
+public sealed class LauncherUpdateManifest
+{
+    public ushort ModBuildId { get; set; }
+    public string? VersionLabel { get; set; }
+    public string? PackageVersion { get; set; }
+    public string? Channel { get; set; }
+    public string? DownloadUrl { get; set; }
+
+    public string? Sha256 { get; set; }
+
+    public string? Md5 { get; set; }
+    public long? SizeBytes { get; set; }
+    public string? ReleaseNotesUrl { get; set; }
+    public string? Message { get; set; }
+
+    /// <summary>
+    /// In-place apply requires a SHA-256 value; a manifest carrying only an MD5 still reports false
+    /// here.
+    /// </summary>
+    public bool CanApplyInApp => HasSha256;
+
+    /// <summary>
+    /// Null, empty and whitespace-only values all count as missing.
+    /// </summary>
+    public bool HasSha256 => !string.IsNullOrWhiteSpace(Sha256);
+
+    public bool HasMd5 => !string.IsNullOrWhiteSpace(Md5);
+}
+
+[JsonSerializable(typeof(LauncherUpdateManifest))]
+[JsonSourceGenerationOptions(
+    WriteIndented = true,
+    PropertyNamingPolicy = JsonKnownNamingPolicy.CamelCase,
+    DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull)]
+internal partial class LauncherUpdateManifestJsonContext : JsonSerializerContext;
