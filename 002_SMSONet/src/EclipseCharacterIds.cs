@@ -13,6 +13,12 @@ public static class EclipseCharacterIds
     /// </summary>
     public const int Count = 4;
 
+    public const byte Mario = (byte)EclipseCharacterId.Mario;
+    public const byte Luigi = (byte)EclipseCharacterId.Luigi;
+
+    /// <summary>Shadow slot: the Paintbrush identity.</summary>
+    public const byte Paintbrush = (byte)EclipseCharacterId.ShadowMario;
+
     public const string LauncherComboToolTip =
         "Eclipse character (SME) — CustomModels packs disabled";
 

@@ -130,7 +130,7 @@ public static class EclipseCollectibleMaps
         if (shineStage is < StageErto or > 76 || shineStage == StageUnused73)
             return false;
         int raw = shineStage;
-        if (raw >= 71) raw -= 1;
+        if (raw > StageUnused73) raw -= 1;
         raw -= StageErto;
         // The result must land in the 15 bank slots (0..14). For example, 61 gives 0 and 76 gives
         // 14.
@@ -171,13 +171,12 @@ public static class EclipseCollectibleMaps
             var local = flagId - EclipseBlueFlagBase;
             var stage = (int)(local / EclipseBluePerStageDefault);
             coinId = (byte)(local % EclipseBluePerStageDefault);
-            // Indexes 0..9 map straight to 61..70, and higher indexes step over one course id.
+            // Indexes 0..11 map straight to 61..72, and higher indexes step over 73.
             shineStage = stage switch
             {
-                <= 9 => (byte)(StageErto + stage),
+                <= 11 => (byte)(StageErto + stage),
                 _ => (byte)(StageErto + stage + 1),
             };
-            // Index 11 decodes to 73 and is refused, so that slot never round-trips.
             return shineStage != StageUnused73 && UsesEclipseBlueBank(shineStage);
         }
         if (flagId is >= VanillaBlueFlagBase and < EclipseBlueFlagBase)

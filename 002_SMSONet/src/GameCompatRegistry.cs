@@ -2,6 +2,9 @@ namespace SMSO.Net;
 
 public static class GameCompatRegistry
 {
+    /// <summary>Folder below the game root that holds the module files.</summary>
+    public const string ModulesFolder = "Modules";
+
     /// <summary>
     /// The only profile that patches game identity on launch, and the only one with two boot ids.
     /// </summary>
@@ -106,7 +109,7 @@ public static class GameCompatRegistry
         ShortName = "sunset",
         BootGameIds = [SunsetIdentity.BootGameId],
         BseRegisteredModuleName = SunsetIdentity.BseRegisteredModuleName,
-        IdentityModModules = [SunsetIdentity.ModuleFileName],
+        IdentityModModules = [SunsetIdentity.IdentityModuleFileName],
         BlockingModModules = [],
         OptionalModModules = SunsetIdentity.CandidateModuleFileNames,
         RequiredRuntimeFiles = [],
@@ -134,7 +137,7 @@ public static class GameCompatRegistry
         ShortName = "tropicalfreeze",
         BootGameIds = [TropicalFreezeIdentity.BootGameId],
         BseRegisteredModuleName = TropicalFreezeIdentity.BseRegisteredModuleName,
-        IdentityModModules = [TropicalFreezeIdentity.ModuleFileName],
+        IdentityModModules = [TropicalFreezeIdentity.IdentityModuleFileName],
         BlockingModModules = [],
         OptionalModModules = TropicalFreezeIdentity.CandidateModuleFileNames,
         RequiredRuntimeFiles = [],

@@ -17,7 +17,7 @@ public static partial class KxeModuleMetadata
     /// </summary>
     private const int MaxFileBytesToScan = 8 * 1024 * 1024;
 
-    [GeneratedRegex(@"^v?\d+\.\d+(\.\d+)?[0-9A-Za-z.\-]*$", RegexOptions.Compiled)]
+    [GeneratedRegex(@"^([vV]\.?)?\d+\.\d+(\.\d+)?[0-9A-Za-z.\-]*$", RegexOptions.Compiled)]
     private static partial Regex VersionTokenRegex();
 
     /// <summary>Returns e.g. <c>V.0.10.0</c> when found, else null.</summary>

@@ -30,6 +30,27 @@ public sealed class LauncherUpdateManifest
     public bool HasSha256 => !string.IsNullOrWhiteSpace(Sha256);
 
     public bool HasMd5 => !string.IsNullOrWhiteSpace(Md5);
+
+    /// <summary>
+    /// True with the manifest for a JSON object; false for blank or malformed text, never a throw.
+    /// </summary>
+    public static bool TryParse(string json, out LauncherUpdateManifest? manifest)
+    {
+        manifest = null;
+        if (string.IsNullOrWhiteSpace(json))
+            return false;
+
+        try
+        {
+            manifest = JsonSerializer.Deserialize(json, LauncherUpdateManifestJsonContext.Default.LauncherUpdateManifest);
+        }
+        catch (JsonException)
+        {
+            return false;
+        }
+
+        return manifest != null;
+    }
 }
 
 [JsonSerializable(typeof(LauncherUpdateManifest))]

@@ -11,6 +11,7 @@ namespace SMSO.Net;
 public static class RandomizerIdentity {
     public const string DisplayName = "SMS Randomizer";
     public const string ShortName = "randomizer";
+    public const string BootGameId = "GMSR01";
 
     /// <summary>Known injector binary names — not the base randomizer.</summary>
     public static bool IsKnownNonRandomizerModuleFile(string? fileName) {

@@ -152,4 +152,24 @@ public static partial class StunClient
         // XOR-MAPPED-ADDRESS wins even when MAPPED-ADDRESS appears earlier in the message.
         return xorMapped ?? mappedOnly;
     }
+
+    // MAPPED-ADDRESS / XOR-MAPPED-ADDRESS value (RFC 5389 §15.1-15.2):
+    // reserved(1) + family(1) + port(2) + address. IPv4 only - an IPv6 XOR
+    // address also needs the transaction id, which this signature lacks.
+    private static IPEndPoint? ParseAddressAttribute(ReadOnlySpan<byte> value, bool xorToPublic)
+    {
+        if (value.Length < 8 || value[1] != 0x01) return null;
+
+        var port = BinaryPrimitives.ReadUInt16BigEndian(value[2..]);
+        var address = BinaryPrimitives.ReadUInt32BigEndian(value[4..]);
+        if (xorToPublic)
+        {
+            port ^= (ushort)(MagicCookie >> 16);
+            address ^= MagicCookie;
+        }
+
+        var bytes = new byte[4];
+        BinaryPrimitives.WriteUInt32BigEndian(bytes, address);
+        return new IPEndPoint(new IPAddress(bytes), port);
+    }
 }

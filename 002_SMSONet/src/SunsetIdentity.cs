@@ -14,6 +14,13 @@ public static class SunsetIdentity
     /// <summary>Canonical module file name.</summary>
     public const string IdentityModuleFileName = "SunsetModule.kxe";
 
+    public const string BootGameId = "GMSS01";
+
+    /// <summary>Module path below the game root.</summary>
+    public const string RelativeModulePath = GameCompatRegistry.ModulesFolder + "/" + IdentityModuleFileName;
+
+    public const int MaxShines = VanillaSmsIdentity.MaxShines;
+
     /// <summary>BSE registration tuple and API row name today.</summary>
     public const string BseRegisteredModuleName = "Sunset Module";
 

@@ -13,6 +13,13 @@ public static class TropicalFreezeIdentity
 
     /// <summary>Canonical module file name.</summary>
     public const string IdentityModuleFileName = "TropicalFreeze.kxe";
+
+    public const string BootGameId = "GMST01";
+
+    /// <summary>Module path below the game root.</summary>
+    public const string RelativeModulePath = GameCompatRegistry.ModulesFolder + "/" + IdentityModuleFileName;
+
+    public const int MaxShines = VanillaSmsIdentity.MaxShines;
     public const string BseRegisteredModuleName = "Tropical Freeze";
     public const string InternalNameNeedle = "Tropical Freeze";
 

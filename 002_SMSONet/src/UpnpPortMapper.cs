@@ -24,6 +24,9 @@ public static class UpnpPortMapper
     /// </summary>
     private static readonly TimeSpan SoapTimeout = TimeSpan.FromSeconds(4);
 
+    /// <summary>Where the SSDP search goes; the multicast group by default.</summary>
+    public static IPEndPoint SsdpEndPoint { get; set; } = new(IPAddress.Parse("239.255.255.250"), 1900);
+
     /// <summary>Map TCP+UDP for <paramref name="gamePort"/> to this machine's primary IPv4 on <paramref name="gamePort"/>.</summary>
     public static async Task<IReadOnlyList<MappingRequest>> TryMapBsmsoPortsAsync(
         int gamePort = 27015,
@@ -215,7 +218,7 @@ public static class UpnpPortMapper
         // deadline itself.
         udp.Client.ReceiveTimeout = (int)DiscoverTimeout.TotalMilliseconds;
 
-        var multicast = new IPEndPoint(IPAddress.Parse("239.255.255.250"), 1900);
+        var multicast = SsdpEndPoint;
         var msearch = Encoding.ASCII.GetBytes(
             "M-SEARCH * HTTP/1.1\r\n" +
             "HOST: 239.255.255.250:1900\r\n" +

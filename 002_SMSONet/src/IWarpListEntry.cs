@@ -1,0 +1,7 @@
+namespace SMSO.Net;
+
+/// <summary>A row of the warp list.</summary>
+public interface IWarpListEntry
+{
+    string DisplayName { get; }
+}
