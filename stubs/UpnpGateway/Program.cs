@@ -17,7 +17,6 @@ if (args.Length < 3 || !IPAddress.TryParse(args[0], out var externalAddress)
     return 2;
 }
 
-Console.WriteLine($"UPnP gateway stand-in: SSDP 127.0.0.1:{ssdpPort}, HTTP 127.0.0.1:{httpPort}, external {externalAddress}");
 var location = $"http://127.0.0.1:{httpPort}/rootDesc.xml";
 // (external port, protocol) -> internal client:port
 var mappings = new Dictionary<(int Port, string Protocol), string>();
@@ -27,6 +26,8 @@ http.Prefixes.Add($"http://127.0.0.1:{httpPort}/");
 http.Start();
 using var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, ssdpPort));
 _ = Task.Run(AnswerSearchesAsync);
+// Printed once both ports listen.
+Console.WriteLine($"UPnP gateway stand-in: SSDP 127.0.0.1:{ssdpPort}, HTTP 127.0.0.1:{httpPort}, external {externalAddress}");
 
 while (true)
 {
