@@ -65,6 +65,22 @@ public sealed class StunTests(CoturnFixture coturn) : IClassFixture<CoturnFixtur
     }
 
     [Fact]
+    public void ExamplePrintsProfileShareOfferAndStunAnswer()
+    {
+        var psi = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
+        foreach (var a in new[] { Path.Combine(AppContext.BaseDirectory, "Example.dll"), "GMSE01", "192.168.1.20:27015", "--stun", $"127.0.0.1:{coturn.Port}" })
+            psi.ArgumentList.Add(a);
+        using var p = Process.Start(psi)!;
+        var output = p.StandardOutput.ReadToEnd();
+        p.WaitForExit();
+
+        Assert.Equal(0, p.ExitCode);
+        Assert.Contains("Profile: Super Mario Sunshine (vanilla)", output);
+        Assert.Contains("Share: 192.168.1.20", output);
+        Assert.Contains("STUN says: 127.0.0.1:", output);
+    }
+
+    [Fact]
     public void BindingRequestIsAHeaderWithTheTransactionId()
     {
         var req = StunClient.BuildBindingRequest(TxnId);
