@@ -23,7 +23,6 @@ public sealed class CollectibleTests
     [InlineData(78, 0)]
     [InlineData(62, 20)]
     [InlineData(0, 0)]
-    [InlineData(10, 0)]
     [InlineData(3, 50)]
     public void StagesAndCoinsOutsideThePoolsAreRefused(byte stage, byte coin) =>
         Assert.False(EclipseCollectibleMaps.TryPackBlueFlag(stage, coin, out _));

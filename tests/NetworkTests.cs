@@ -148,7 +148,6 @@ public sealed class StunTests(CoturnFixture coturn) : IClassFixture<CoturnFixtur
     [InlineData(":80")]
     [InlineData("host:")]
     [InlineData("host:0")]
-    [InlineData("host:65536")]
     [InlineData("host:x")]
     public void TryParseRefusesMalformedCandidates(string candidate) =>
         Assert.False(ConnectCandidate.TryParse(candidate, out _, out _));

@@ -20,19 +20,7 @@ public static class CharacterPack
 		modelId?.Trim().ToLowerInvariant() ?? "";
 
 	/// <summary>Trimmed, case-insensitive match against <see cref="BodyAngleFreeReplacementDisplayNames"/>.</summary>
-	public static bool AllowsBodyAngleFreeReplacement(string displayName)
-	{
-		if (string.IsNullOrWhiteSpace(displayName))
-		{
-			return false;
-		}
-		foreach (string name in BodyAngleFreeReplacementDisplayNames)
-		{
-			if (string.Equals(displayName.Trim(), name, StringComparison.OrdinalIgnoreCase))
-			{
-				return true;
-			}
-		}
-		return false;
-	}
+	public static bool AllowsBodyAngleFreeReplacement(string displayName) =>
+		!string.IsNullOrWhiteSpace(displayName) &&
+		BodyAngleFreeReplacementDisplayNames.Contains(displayName.Trim(), StringComparer.OrdinalIgnoreCase);
 }
