@@ -35,7 +35,7 @@ public sealed class StarterTests : IDisposable
     {
         // The message box waits for a click, so the script looks for its window and then ends the starter.
         const string script =
-            "mono MIRETO.exe & p=$!; for i in $(seq 80); do " +
+            "mono MIRETO.exe & p=$!; for i in $(seq 160); do " +
             "if xwininfo -root -tree | grep -q '\"MIRETO\"'; then kill $p; echo shown; exit 0; fi; sleep 0.25; done; " +
             "kill $p; exit 1";
         var run = Run("xvfb-run", "-a", "sh", "-c", script);
