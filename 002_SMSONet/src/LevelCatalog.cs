@@ -36,8 +36,6 @@ public static class LevelCatalog
     /// <summary>The same episode, or two episodes that resolve to the same destination.</summary>
     public static bool EpisodesEquivalent(byte stageId, byte a, byte b)
     {
-        if (a == b)
-            return true;
         ResolveWarpDestination(stageId, a, out var courseA, out var episodeA);
         ResolveWarpDestination(stageId, b, out var courseB, out var episodeB);
         return courseA == courseB && episodeA == episodeB;
