@@ -27,6 +27,7 @@ public sealed class RemoteBodyTests
         Assert.False(RemoteAnimSyncPolicy.ShouldLerpAnimFrame(190, 190, 0, 10));
         Assert.Equal(200f, RemoteAnimSyncPolicy.LerpAnimFrameFixed(60000, 200, 1f));
         Assert.Equal(9000f, RemoteAnimSyncPolicy.LerpAnimFrameFixed(100, 9000, 0.5f));
+        Assert.Equal(RemoteAnimSyncPolicy.AnimRun1, RemoteAnimSyncPolicy.CanonicalJumpSprayWireAnim(RemoteAnimSyncPolicy.AnimRun1, true));
     }
 
     [Fact]

@@ -43,6 +43,11 @@ public sealed class StageTests
         Assert.Equal(new StageArcBin.AreaEpisode("Airstrip", "airport0.arc"), parsed.Areas[0].Episodes.Single());
         Assert.Equal(new StageArcBin.AreaEpisode("Episode 1", "kitchen.arc"), parsed.Areas[3].Episodes.Single());
         Assert.Equal(parsed.AreaBlobs[0], StageArcBin.Parse(source).AreaBlobs[0]);
+
+        var remerged = StageArcBin.Parse(StageArcBin.EnsureCustomAreas(merged,
+            new Dictionary<byte, StageArcBin.AreaEpisode> { [1] = new("Tag", "kitchen.arc") }, padUntilExclusive: 0, out stats));
+        Assert.Equal(new StageArcBin.StageArcMergeStats(4, 4, 0, 0, 1), stats);
+        Assert.Equal(parsed.AreaBlobs.Skip(2), remerged.AreaBlobs.Skip(2));
     }
 
     [Fact]

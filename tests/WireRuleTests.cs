@@ -62,6 +62,7 @@ public sealed class WireRuleTests
         Assert.False(ManhuntPolicy.SprayCombatHitsTarget(0, 0, 0, 0, 0, 0, 1400, 10));
         Assert.True(ManhuntPolicy.SprayBallisticHitsTarget(0, 0, 0, 0, 0, 1, 0, -40, 500));
         Assert.False(ManhuntPolicy.SprayBallisticHitsTarget(0, 0, 0, 0, 0, 0, 0, 0, 500));
+        Assert.True(ManhuntPolicy.SprayBallisticHitsTarget(0, 0, 0, 0, 0, 1, 0, 0, 500));
         Assert.True(ManhuntPolicy.IsLastLifeDead(new PlayerSnapshot { VfxFlags = 0x8010 }));
         Assert.False(ManhuntPolicy.IsLastLifeDead(new PlayerSnapshot { VfxFlags = 0x8000 }));
         Assert.Equal(ManhuntPolicy.ShadowMarioBonkState, ManhuntPolicy.KnockbackState(true, false));
@@ -135,6 +136,7 @@ public sealed class WireRuleTests
 
         Assert.True(FruitSnapshotCodec.TryDecodeRemoteHoldEnc(snap, kine, out var enc));
         Assert.Equal(FruitSnapshotCodec.EncPine, enc);
+        Assert.True(FruitSnapshotCodec.SnapshotWaterIsFruitHold(0xE3, 0, 0));
         Assert.True(FruitSnapshotCodec.TryDecodeRemoteHoldEnc(snap with { Water = 0xE4 }, kine, out enc));
         Assert.Equal(FruitSnapshotCodec.EncBanana, enc);
         Assert.False(FruitSnapshotCodec.TryDecodeRemoteHoldEnc(snap with { Water = 0 }, kine with { Flags = 3 }, out enc));

@@ -119,7 +119,8 @@ public static class FruitSnapshotCodec {
     }
 
     public static bool SnapshotWaterIsFruitHold(byte water, ushort vfxFlags, byte nozzleId)
-        => SnapshotWaterIsFruitHold(water, vfxFlags, nozzleId, 0);
+        // No movement state is given, so the pickup pose (2) is assumed and the water byte decides.
+        => SnapshotWaterIsFruitHold(water, vfxFlags, nozzleId, 2);
 
     public static bool SnapshotWaterIsFruitHold(in PlayerSnapshot snap) {
         // Surfing is checked only in this snapshot overload; the byte-level overloads do not see

@@ -738,8 +738,9 @@ public static class ManhuntPolicy
                 return true;
             }
 
-            // Once the particle is descending at or below the victim's height, no more hits are reachable.
-            if (vy < 0f && y <= victimY)
+            // Once the particle is descending and its 80-unit extent ends below the victim pivot,
+            // no more hits are reachable.
+            if (vy < 0f && y + ParticleHitHeight < victimY)
             {
                 return false;
             }

@@ -254,8 +254,8 @@ public static class RemoteAnimSyncPolicy
     /// <summary>Host ground jump-spray wire bck (77) → canonical Rspmp id.</summary>
     public static ushort CanonicalJumpSprayWireAnim(ushort animId, bool isLocalRspmp)
     {
-        // When the local side is Rspmp, every wire id comes back as 77, not only 77 itself.
-        if (!isLocalRspmp)
+        // Only wire bck 77 on an Rspmp local side is canonicalised; every other id is kept.
+        if (!isLocalRspmp || !IsJumpSprayRspmpWire(animId))
             return animId;
         return 77;
     }

@@ -129,9 +129,8 @@ namespace SMSO.Net.CustomStages
 
             ParsedStageArc parsed = Parse(source);
             var blobs = new List<byte[]>(desiredAreaCount);
-            // Areas at or past desiredAreaCount are not copied, so the result always holds exactly
-            // desiredAreaCount areas.
-            for (int i = 0; i < parsed.AreaCount && i < desiredAreaCount; i++)
+            // Every existing area is kept, so the result holds at least desiredAreaCount areas.
+            for (int i = 0; i < parsed.AreaCount; i++)
                 blobs.Add(parsed.AreaBlobs[i]);
 
             byte[] pad = BuildEmptyTable(PadTableName);
