@@ -7,7 +7,7 @@ internal static class TestPaths
 
     /// <summary>The starter's output folder for the configuration these tests were built in.</summary>
     public static string StarterOutput =>
-        Path.Combine(RepoRoot, "001_part", "bin", Configuration, "net48");
+        Path.Combine(RepoRoot, "MIRETO", "bin", Configuration, "net48");
 
     private static string Configuration =>
         Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)))!;
@@ -15,7 +15,7 @@ internal static class TestPaths
     private static string FindRoot()
     {
         var dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (dir != null && !Directory.Exists(Path.Combine(dir.FullName, "001_part")))
+        while (dir != null && !File.Exists(Path.Combine(dir.FullName, "MIRETO.slnx")))
             dir = dir.Parent;
         return dir?.FullName ?? throw new DirectoryNotFoundException("checkout root not found");
     }
