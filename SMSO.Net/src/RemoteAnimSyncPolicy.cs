@@ -533,13 +533,12 @@ public static class RemoteAnimSyncPolicy
             || IsSideFlipTumble(nextAnim, 0)
             || IsSideFlipTumble(prevAnim, 0))
             return false;
-        // 2048 fixed units are 8 frames at 256 per frame, the same as LoopSnapFrames ×
-        // AnimFrameFixedScale.
-        float hf = 2048f;
+        // 2048 fixed units: 8 frames at 256 per frame.
+        const float snapWindow = LoopSnapFrames * AnimFrameFixedScale;
         // The ushort operands are promoted to int, so the subtraction cannot wrap.
-        if (Math.Abs(nextFrame - prevFrame) <= hf) return true;
+        if (Math.Abs(nextFrame - prevFrame) <= snapWindow) return true;
         // Wrapped loops: assume tail→head stretch
-        return nextFrame < prevFrame && nextFrame <= hf;
+        return nextFrame < prevFrame && nextFrame <= snapWindow;
     }
 
     /// <summary>Shortest-path (mod span) fixed-point lerp.</summary>
@@ -556,34 +555,34 @@ public static class RemoteAnimSyncPolicy
         if (t < 0f) t = 0f;
         if (t > 1f) t = 1f;
 
-        float twoPi = 2048f;
+        const float snapWindow = LoopSnapFrames * AnimFrameFixedScale;
         float span = loopSpanFixed;
         // A span under 2048, including the 0 passed by the three-argument overload, is derived.
         // Example: from 60000 to 200 gives span 60200 and delta -59800 + 60200 = 400. At t = 1 the
         // result lands on 200 after the wrap below.
-        if (span < twoPi)
+        if (span < snapWindow)
         {
             // Backwards step on wrapped loops → wrap
-            if (toFixed < fromFixed && toFixed <= twoPi)
+            if (toFixed < fromFixed && toFixed <= snapWindow)
                 span = fromFixed + toFixed; // one wrap: from..0/span + 0..to
             // If no wrap was detected, the full ushort range is used: 65536, which is 256 frames ×
             // 256.
-            if (span < twoPi)
+            if (span < snapWindow)
                 span = 65536f;
         }
 
         float delta = toFixed - fromFixed;
-        if (delta < -twoPi) delta += span;
-        else if (delta > twoPi) delta -= span;
+        if (delta < -snapWindow) delta += span;
+        else if (delta > snapWindow) delta -= span;
         // A gap still wider than 8 frames after wrapping is a jump, so the target is returned with
         // no tween.
-        if (Math.Abs(delta) > twoPi)
+        if (Math.Abs(delta) > snapWindow)
             return toFixed; // genuine scrub, not same-loop tween
 
         float result = fromFixed + delta * t;
         // Folds the result back into [0, span) so a tween that crosses the loop end restarts near
         // 0.
-        if (span >= twoPi)
+        if (span >= snapWindow)
         {
             while (result >= span) result -= span;
             while (result < 0f) result += span;

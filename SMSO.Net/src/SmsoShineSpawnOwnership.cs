@@ -249,15 +249,14 @@ namespace SMSO.Net
             };
 
         /// <summary>
-        /// Mid and Far use LocalReserve (64) and PathologicalCap (48), equal in value to
-        /// MidAliveMax and FarAliveMax. Cull gets 0.
+        /// Near allows 255, Mid 64 and Far 48. Cull gets 0.
         /// </summary>
         public static short AliveMax(Budget budget)
             => budget switch
             {
                 Budget.Near => NearAliveMax,
-                Budget.Mid => LocalReserve,
-                Budget.Far => PathologicalCap,
+                Budget.Mid => MidAliveMax,
+                Budget.Far => FarAliveMax,
                 _ => 0,
             };
 

@@ -33,7 +33,7 @@ public static class ZMenuPolicy
     {
         // Only values 5 and 10 block; every other director state leaves overlays visible.
         return directorState == StatePauseMenu ||
-               directorState == GuideStateFadeIn;
+               directorState == StateFreeze;
     }
 
     /// <summary>
@@ -43,7 +43,7 @@ public static class ZMenuPolicy
     public static bool MustPreservePadMenuFlag(byte directorState)
     {
         return directorState == StatePauseMenu ||
-               directorState == GuideStateFadeIn;
+               directorState == StateFreeze;
     }
 
     /// <summary>
@@ -67,7 +67,7 @@ public static class ZMenuPolicy
         {
             // Keep the menu bit so GaleSwitch MenuOpen shim sees the priority closer.
             // Preserve bit 0 only.
-            f = (ushort)(f | (flags & 1));
+            f = (ushort)(f | (flags & ExMusicRouting.PadMenuFlag));
         }
         return f;
     }
