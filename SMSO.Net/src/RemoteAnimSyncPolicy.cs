@@ -173,7 +173,7 @@ public static class RemoteAnimSyncPolicy
     public const byte WalkBlendPartnerBck = 65;
     public const bool PinsWalkBlendPartnerOnRun = true;
 
-    public const uint ChangeMtxCalcSiAnmNtscU = 2149849392u; // 0x80223FB0
+    public const uint ChangeMtxCalcSiAnmNtscU = 0x80241930u;
 
     /// <summary>
     /// Remote body has no retail Waist mtx calc callback. Still apply the waist mix when retail
@@ -203,7 +203,7 @@ public static class RemoteAnimSyncPolicy
     public static bool PacksBodyAnimAsIs(ushort animId) => true;
 
     /// <summary>Sleep anims tansleepy1–8 (303–310).</summary>
-    public static bool IsSleepAnim(ushort animId) => animId is >= 0x12F and <= 0x136;
+    public static bool IsSleepAnim(ushort animId) => animId is >= AnimSleepFirst and <= AnimSleepLast;
 
     /// <summary>Sleep anims are not remapped.</summary>
     public static ushort RemapSleepToWait(ushort animId)
@@ -249,7 +249,7 @@ public static class RemoteAnimSyncPolicy
     /// <summary>
     /// 77 is the value of AnimJump.
     /// </summary>
-    public static bool IsJumpSprayRspmpWire(ushort animId) => animId == 77;
+    public static bool IsJumpSprayRspmpWire(ushort animId) => animId == AnimJump;
 
     /// <summary>Host ground jump-spray wire bck (77) → canonical Rspmp id.</summary>
     public static ushort CanonicalJumpSprayWireAnim(ushort animId, bool isLocalRspmp)
@@ -257,7 +257,7 @@ public static class RemoteAnimSyncPolicy
         // Only wire bck 77 on an Rspmp local side is canonicalised; every other id is kept.
         if (!isLocalRspmp || !IsJumpSprayRspmpWire(animId))
             return animId;
-        return 77;
+        return AnimJump;
     }
 
     /// <summary>
@@ -265,7 +265,7 @@ public static class RemoteAnimSyncPolicy
     /// </summary>
     public static bool RemoteRebindsJumpSprayRspmp(
         ushort wireAnim, bool sonicFamilyPack, bool spraying)
-        => spraying && sonicFamilyPack && wireAnim == 77;
+        => spraying && sonicFamilyPack && wireAnim == AnimJump;
 
     /// <summary>
     /// Waist lean is packed for run bcks 72/109/114.
@@ -281,7 +281,7 @@ public static class RemoteAnimSyncPolicy
     /// Bcks without a Waist callback.
     /// </summary>
     public static bool HasNoWaistCallback(ushort animId)
-        => animId is 146 or 195 or 202 or 245;
+        => animId is AnimSoftStep or AnimWait or AnimWalkBckId or AnimTurboDash;
 
     /// <summary>
     /// Rendered spin with no hand weight: the stale shader hand is skipped.
@@ -303,17 +303,18 @@ public static class RemoteAnimSyncPolicy
         if (PacksWaistLean(animId) || IsPresentedBodyAnim(animId))
             return true;
 
-        return animId is 0 or 5 or 13 or 51 or 53 or 61
-            or 76 or 77 or 80 or 86 or 92 or 93
-            or 111 // dive somersault
-            or 145 or 146
-            or 188 or 189 or 190 or 191
-            or 198 or 199 or 203
-            or 215 or 216
-            or 244 or 245 or 247 or 251 or 252 or 253 or 254
-            or 273 or 274 or 277 or 278 or 281
-            or 296
-            or 311 or 312;
+        return animId is AnimHgUp or AnimTreeClimb or AnimTreeWait or AnimHang or AnimRoofCatch or AnimHipAttack
+            or AnimJump2Down or AnimJump or AnimJump2Up or AnimHoverLand or AnimRoofMoveL or AnimRoofMoveR
+            or AnimSomersault // dive somersault
+            or AnimSlip or AnimSoftStep
+            or AnimTurn or AnimTurnEnd or AnimSideFlipLand or AnimSideFlipAir
+            or AnimRoofWaitL or AnimRoofWaitR or AnimWalkJump
+            or AnimHangMoveL or AnimHangMoveR
+            or AnimSpinP or AnimTurboDash or AnimJumpRolling
+            or AnimFenceWait or AnimFenceClimb or AnimFenceMoveL or AnimFenceMoveR
+            or AnimTreeSidleL or AnimTreeSidleR or AnimSwimStart or AnimSwimWait or AnimSwimStroke
+            or AnimSwimDive
+            or AnimDiveWait or AnimDiveLand;
     }
 
     /// <summary>
@@ -367,7 +368,7 @@ public static class RemoteAnimSyncPolicy
 
     /// <summary>Retail side-flip clips (190/191) or side-flip states.</summary>
     public static bool IsSideFlipTumble(ushort animId, uint state)
-        => animId is 190 or 191
+        => animId is AnimSideFlipLand or AnimSideFlipAir
            || (state & 0x1FF) == 0x087
            || (state & 0x1FF) == 0x073
            || (state & 0x1FF) == 0x033;
@@ -378,11 +379,11 @@ public static class RemoteAnimSyncPolicy
 
     /// <summary>Fence / tree-hang family (overlay must stay pinned).</summary>
     public static bool IsHangOrClimbAnim(ushort animId) => animId is
-        0 or 5 or 6 or 13 or 51 or 52 or 53
-        or 92 or 93
-        or 198 or 199
-        or 215 or 216
-        or 251 or 273 or 274;
+        AnimHgUp or AnimTreeClimb or AnimTreeCatch or AnimTreeWait or AnimHang or AnimHgJump or AnimRoofCatch
+        or AnimRoofMoveL or AnimRoofMoveR
+        or AnimRoofWaitL or AnimRoofWaitR
+        or AnimHangMoveL or AnimHangMoveR
+        or AnimFenceWait or AnimTreeSidleL or AnimTreeSidleR;
 
     // ── Misc SMSO packing ──────────────────────────────────────────────
 
