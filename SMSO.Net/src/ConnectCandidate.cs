@@ -38,8 +38,8 @@ public static class ConnectCandidate
     public static async Task<List<string>> CollectAsync(
         int port,
         bool includeStun = true,
-        string stunHost = "stun.l.google.com",
-        int stunPort = 19302,
+        string stunHost = StunClient.DefaultServerHost,
+        int stunPort = StunClient.DefaultServerPort,
         CancellationToken ct = default)
     {
         // Results keep discovery order, with interfaces first and then the STUN address. Callers

@@ -117,9 +117,9 @@ public static class EclipseCollectibleMaps
             return VanillaBluePerStage;
         // Arms are tried in order, so 64..67 already match the first arm and keep 20. The postgame
         // cap of 10 covers 68..76. The packed slot stays 20 wide either way.
-        return areaId is >= StageErto and <= 67 ? 20 :
+        return areaId is >= StageErto and <= 67 ? EclipseBluePerStageDefault :
             areaId is >= StageHotelLacrima and <= 76 ? EclipseBluePerStagePostgame :
-            20;
+            EclipseBluePerStageDefault;
     }
 
     /// <summary>Catalog <c>shineStage</c> → Eclipse 15-slot bank index (skips 73).</summary>

@@ -96,7 +96,7 @@ public static class ExMusicRouting
     /// Areas 93 and above skip retail stage BGM.
     /// </summary>
     public static bool MustSkipRetailStageBgm(byte areaId) =>
-        areaId >= 93;
+        areaId >= CustomStageIds.FirstCustomStage;
 
     /// <summary>
     /// Same-zone bumps fire several <c>launchLiveMoveStage</c> calls while
@@ -173,7 +173,7 @@ public static class ExMusicRouting
     /// The 93 cutoff matches MustSkipRetailStageBgm; from 93 up the game never owns stage music.
     /// </summary>
     public static bool BseReskinLetsGameOwnStageMusic(bool reskinBoot, byte areaId) =>
-        reskinBoot && areaId < 93;
+        reskinBoot && areaId < CustomStageIds.FirstCustomStage;
 
     /// <summary>
     /// Sunset boots share the reskin rule exactly.
@@ -208,13 +208,13 @@ public static class ExMusicRouting
     /// Area 7 plays sequenced Delfino BGM and area 65 plays an Ex stream.
     /// </summary>
     public static bool IsHotelInteriorMusicArea(byte areaId) =>
-        areaId is 7 or 65;
+        areaId is HotelSoundEpisodePolicy.SirenaHotelAreaId or EclipseCollectibleMaps.StageLacrimaHotelInterior;
 
     public static bool HotelInteriorUsesSequencedDelfinoBgm(byte areaId) =>
-        areaId == 7;
+        areaId == HotelSoundEpisodePolicy.SirenaHotelAreaId;
 
     public static bool HotelInteriorUsesExStream(byte areaId) =>
-        areaId == 65;
+        areaId == EclipseCollectibleMaps.StageLacrimaHotelInterior;
 
     public static bool MustSkipPerFrameSunsetStoryTearDown(
         bool sunsetBoot, byte areaId) =>
@@ -224,7 +224,7 @@ public static class ExMusicRouting
     /// This matches the reskin area cutoff of 93.
     /// </summary>
     public static bool MustSkipPerFrameTropicalFreezeStoryTearDown(bool tropicalFreezeBoot, byte areaId) =>
-        tropicalFreezeBoot && areaId < 93;
+        tropicalFreezeBoot && areaId < CustomStageIds.FirstCustomStage;
 
     /// <summary>
     /// Hold when the area changes, or when the current episode matches neither the load episode nor

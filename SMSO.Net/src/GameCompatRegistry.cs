@@ -31,7 +31,7 @@ public static class GameCompatRegistry
         CollectibleSyncOffReason = null,
         ValidateWarpsAgainstCatalog = true,
         NormalizeEpisodesAgainstVanillaTables = true,
-        MaxShineCount = 120,
+        MaxShineCount = VanillaSmsIdentity.MaxShines,
         LevelCatalogFileName = "levels.ntsc-u.json",
         DisableConflictingMarioPacks = false,
     };
@@ -77,7 +77,7 @@ public static class GameCompatRegistry
     {
         Id = GameProfileId.SmsRandomizer,
         DisplayName = RandomizerIdentity.DisplayName,
-        ShortName = "randomizer",
+        ShortName = RandomizerIdentity.ShortName,
         BootGameIds = [RandomizerIdentity.BootGameId],
         BseRegisteredModuleName = RandomizerIdentity.BseRegisteredModuleNames[0],
         IdentityModModules = [],
@@ -106,7 +106,7 @@ public static class GameCompatRegistry
     {
         Id = GameProfileId.MarioSunset,
         DisplayName = SunsetIdentity.DisplayName,
-        ShortName = "sunset",
+        ShortName = SunsetIdentity.ShortName,
         BootGameIds = [SunsetIdentity.BootGameId],
         BseRegisteredModuleName = SunsetIdentity.BseRegisteredModuleName,
         IdentityModModules = [SunsetIdentity.IdentityModuleFileName],
@@ -134,7 +134,7 @@ public static class GameCompatRegistry
     {
         Id = GameProfileId.MarioTropicalFreeze,
         DisplayName = TropicalFreezeIdentity.DisplayName,
-        ShortName = "tropicalfreeze",
+        ShortName = TropicalFreezeIdentity.ShortName,
         BootGameIds = [TropicalFreezeIdentity.BootGameId],
         BseRegisteredModuleName = TropicalFreezeIdentity.BseRegisteredModuleName,
         IdentityModModules = [TropicalFreezeIdentity.IdentityModuleFileName],

@@ -212,7 +212,8 @@ public static class HideSeekRandomLevelPicker
     }
 
     public static bool IsBackroomsCourse(byte courseId) =>
-        courseId is 98 or 99 or 100 or 101;
+        courseId is CustomStageIds.Backrooms or CustomStageIds.BackroomsLevel0
+            or CustomStageIds.BackroomsLevel1 or CustomStageIds.BackroomsLevel2;
 
     public static bool IsTagStageRandomLevelCourse(byte courseId) =>
         CustomStageIds.IsTagStage(courseId);

@@ -29,7 +29,7 @@ public static class HotelFloorPolicy
     public const int Floor4 = 3;
 
     public static bool IsSirenaHotelInterior(byte areaId) =>
-        areaId == 7;
+        areaId == SirenaHotelAreaId;
 
     /// <summary>
     /// Empty or unrecognised names count as the lobby. Only one trailing NUL is removed before

@@ -42,8 +42,8 @@ namespace SMSO.Net
 				case (ObjectIdBase + 7):
 				case (ObjectIdBase + 14):
 				case (ObjectIdBase + 19):
-				case (ObjectIdBase + 27):
-				case ObjectIdBase + 28:
+				case Board0:
+				case Board1:
 					return false;
 			}
 			// Other ids fall back to the interact range, which already rejects the boards.

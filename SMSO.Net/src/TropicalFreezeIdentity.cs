@@ -131,6 +131,6 @@ public static class TropicalFreezeIdentity
         if (string.IsNullOrWhiteSpace(internalName))
             return false;
 
-        return internalName.IndexOf("Tropical Freeze", StringComparison.OrdinalIgnoreCase) >= 0;
+        return internalName.IndexOf(InternalNameNeedle, StringComparison.OrdinalIgnoreCase) >= 0;
     }
 }
