@@ -30,7 +30,7 @@ public static class Crc32
         uint crc = 0xFFFFFFFFu;
         foreach (byte b in data)
         {
-            crc = Table[((int)(crc ^ b)) & 0xFF] ^ (crc >> 8);
+            crc = Table[(crc ^ b) & 0xFF] ^ (crc >> 8);
         }
         return crc ^ 0xFFFFFFFFu;
     }

@@ -69,13 +69,13 @@ public static class ModuleBinaryIdentity
             for (var i = 0; i < MarkerDigits; i++)
             {
                 var ch = data[digitStart + i];
-                if (ch < (byte)'0' || ch > (byte)'9')
+                if (ch < '0' || ch > '9')
                 {
                     allDigits = false;
                     break;
                 }
 
-                id = (id * 10) + (ch - (byte)'0');
+                id = (id * 10) + (ch - '0');
             }
 
             // Five digits can reach 99999. Values above 65535 are rejected and the scan continues.

@@ -129,7 +129,7 @@ public static class ProximityVoiceMath {
         if (!optionEnabled || !roundActive || gain <= 0f)
             return gain;
         // Two hiders always hear each other.
-        if ((localIsHider && remoteIsHider))
+        if (localIsHider && remoteIsHider)
             return gain;
 
         // A hider and a non-hider are muted both ways until the non-hider's found flag is set.

@@ -99,7 +99,7 @@ namespace SMSO.Net
 
         public static short DecodeWaistPitch(byte enc)
         {
-            int q = (int)enc - 128;
+            int q = enc - 128;
             // Only the low side needs a clamp. Byte 0, which the encoder never produces, would be
             // -128 and is read as -127, i.e. -12000.
             if (q < -WaistPitchWireSteps) q = -WaistPitchWireSteps;
@@ -703,7 +703,7 @@ namespace SMSO.Net
 
         /// <summary>Direct ShineActor::create(ShineID) dead authored row — still hide on connect.</summary>
         public static bool MapObjIdIsOwnershipId(uint mapObjId, int ownershipScanLimit) =>
-            (long)mapObjId < ownershipScanLimit;
+            mapObjId < ownershipScanLimit;
 
         public static bool IsAppearMotionState(ushort state) =>
             (uint)(state - AppearWait) <= (AppearSettle - AppearWait) ||
@@ -742,13 +742,11 @@ namespace SMSO.Net
 
         public static string ConnectTimedOut(string host, int port)
         {
-            // This always evaluates to 10.
-            int sec = System.Math.Max(1, 10);
             // A blank host falls back to "the host", giving e.g. "Could not reach the host:7777 in
             // 10 seconds."
             string target = string.IsNullOrWhiteSpace(host) ? "the host" : host.Trim();
             return
-                $"Could not reach {target}:{port} in {sec} seconds. " +
+                $"Could not reach {target}:{port} in 10 seconds. " +
                 "Use the same Radmin network, allow TCP and UDP on that port, and wait until the host shows Hosting.";
         }
     }
