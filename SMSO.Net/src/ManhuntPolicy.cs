@@ -33,7 +33,7 @@ public static class ManhuntPolicy
     /// </summary>
     public const int MaxHuntLives = 4;
 
-    /// <summary>Damage-only i-frames (UNLOCK-01), 5 s.</summary>
+    /// <summary>Damage-only i-frames, 5 s.</summary>
     public const int InvincibilityFrames = 300;
 
     /// <summary>
@@ -41,7 +41,7 @@ public static class ManhuntPolicy
     /// </summary>
     public const int InvincibilityMs = 5000;
 
-    /// <summary>Seeker attacker-only immunity after dealing damage (UNLOCK-01).</summary>
+    /// <summary>Seeker attacker-only immunity after dealing damage.</summary>
     public const int HunterInvincibilityFrames = 180;
 
     /// <summary>
@@ -67,7 +67,7 @@ public static class ManhuntPolicy
     /// <summary>Stage.Director state=<c>7</c> — Mario miss/death (Diversion <c>SociusMario.FallPit</c>).</summary>
     public const byte MissDirectorState = 7;
 
-    /// <summary>Global persisted HP cap (NEW-HP-CAP-01 3→8).</summary>
+    /// <summary>Global persisted HP cap.</summary>
     public const int HpMax = 8;
 
     /// <summary>
@@ -521,7 +521,7 @@ public static class ManhuntPolicy
             && (!pendingRestore || deathMissReload);
     }
 
-    /// <summary>UNLOCK-02: lock gameplay HP display/snapshot on the persisted floor.</summary>
+    /// <summary>Lock gameplay HP display/snapshot on the persisted floor.</summary>
     public static int HealthTowardPersisted(int currentHp, int persistedHp)
     {
         // A zero persisted HP means no floor, so the live HP passes through.
