@@ -31,7 +31,7 @@ public static class ProximityVoiceMath {
             return true;
         // 0,0,0 and 0,1,0 are placeholder positions, not a real player position.
         if (position.Y != 0f)
-            return !(position.Y == 1f);
+            return position.Y != 1f;
         return false;
     }
 

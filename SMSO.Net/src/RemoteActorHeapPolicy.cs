@@ -119,7 +119,7 @@ public static class RemoteActorHeapPolicy {
     public static bool ShouldGrowGameHeapIntoUnusedMem1(uint memorySize, uint userRamEnd) {
         return memorySize >= Mem1Size64
             && userRamEnd != 0
-            && !(userRamEnd > RetailArenaHiClamp);
+            && userRamEnd <= RetailArenaHiClamp;
     }
 
     /// <summary>
