@@ -11,7 +11,7 @@ public sealed class VoiceJitterEstimator
     public const int DefaultTargetMs = 60;
 
     private int _targetMs = DefaultTargetMs;
-    private bool _has;
+    private bool _hasReference;
     private long _lastArrivalMs;
     private double _lastTimestampMs;
     private double _jitterMs;
@@ -24,9 +24,9 @@ public sealed class VoiceJitterEstimator
     {
         double tsMs = rtpTimestampSamples / 48.0;
         // The first packet only sets the reference. Jitter and target stay unchanged.
-        if (!_has)
+        if (!_hasReference)
         {
-            _has = true;
+            _hasReference = true;
             _lastArrivalMs = arrivalMs;
             _lastTimestampMs = tsMs;
             return;
@@ -59,7 +59,7 @@ public sealed class VoiceJitterEstimator
     /// </summary>
     public void Reset()
     {
-        _has = false;
+        _hasReference = false;
         _lastArrivalMs = 0;
         _lastTimestampMs = 0;
         _jitterMs = 0;
