@@ -2,7 +2,7 @@ using SMSO.Net.MarioPack;
 
 namespace MIRETO.Tests;
 
-/// <summary>J11, J12: Eclipse characters and Mario packs, moveset and FLUDD rules.</summary>
+/// <summary>Eclipse characters and Mario packs, moveset and FLUDD rules.</summary>
 public sealed class CharacterTests
 {
     [Fact]

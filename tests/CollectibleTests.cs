@@ -1,6 +1,6 @@
 namespace MIRETO.Tests;
 
-/// <summary>J13: blue-coin flag packing and shine flags.</summary>
+/// <summary>Blue-coin flag packing and shine flags.</summary>
 public sealed class CollectibleTests
 {
     [Fact]

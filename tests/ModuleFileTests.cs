@@ -2,7 +2,7 @@ using System.Text;
 
 namespace MIRETO.Tests;
 
-/// <summary>J6: build stamp, module version and the install manifest, on real temporary files.</summary>
+/// <summary>Build stamp, module version and the install manifest, on real temporary files.</summary>
 public sealed class ModuleFileTests : IDisposable
 {
     private readonly string _dir = Directory.CreateTempSubdirectory("modules-").FullName;

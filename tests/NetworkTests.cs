@@ -32,7 +32,7 @@ public sealed class CoturnFixture : IDisposable
     }
 }
 
-/// <summary>J2 and J3: STUN against coturn, and the connect candidates built on it.</summary>
+/// <summary>STUN against coturn, and the connect candidates built on it.</summary>
 public sealed class StunTests(CoturnFixture coturn) : IClassFixture<CoturnFixture>
 {
     private static readonly byte[] TxnId = [1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12];

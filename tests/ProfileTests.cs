@@ -2,7 +2,7 @@ using System.Text;
 
 namespace MIRETO.Tests;
 
-/// <summary>J5, J7, J8, J9: update feed, game profiles, module identities and per-profile patch gates.</summary>
+/// <summary>Update feed, game profiles, module identities and per-profile patch gates.</summary>
 public sealed class ProfileTests
 {
     private const string ModApi = """

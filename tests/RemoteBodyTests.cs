@@ -1,6 +1,6 @@
 namespace MIRETO.Tests;
 
-/// <summary>J18, J20: remote body replication, shine ownership and session text.</summary>
+/// <summary>Remote body replication, shine ownership and session text.</summary>
 public sealed class RemoteBodyTests
 {
     [Fact]

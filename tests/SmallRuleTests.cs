@@ -2,7 +2,7 @@ using System.Text;
 
 namespace MIRETO.Tests;
 
-/// <summary>J22, J23: memory and mailbox rules, and the small rules.</summary>
+/// <summary>Memory and mailbox rules, and the small rules.</summary>
 public sealed class SmallRuleTests
 {
     [Fact]

@@ -5,7 +5,7 @@ using SMSO.Net.CustomStages;
 
 namespace MIRETO.Tests;
 
-/// <summary>J10, J14, J19, J21, J24: custom stages, random levels, hip-drop smash, routing and data rows.</summary>
+/// <summary>Custom stages, random levels, hip-drop smash, routing and data rows.</summary>
 public sealed class StageTests
 {
     private static byte[] U16(int v) { var b = new byte[2]; BinaryPrimitives.WriteUInt16BigEndian(b, (ushort)v); return b; }

@@ -2,7 +2,7 @@ using System.Diagnostics;
 
 namespace MIRETO.Tests;
 
-/// <summary>J1: the starter finds the launcher beside itself and starts it in its own folder.</summary>
+/// <summary>The starter finds the launcher beside itself and starts it in its own folder.</summary>
 public sealed class StarterTests : IDisposable
 {
     private readonly string _dir = Directory.CreateTempSubdirectory("mireto-").FullName;

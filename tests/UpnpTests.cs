@@ -4,7 +4,7 @@ using System.Net.Sockets;
 
 namespace MIRETO.Tests;
 
-/// <summary>J4: UpnpPortMapper against the gateway stand-in on loopback.</summary>
+/// <summary>UpnpPortMapper against the gateway stand-in on loopback.</summary>
 public sealed class UpnpTests
 {
     private static readonly IPAddress ClientA = IPAddress.Parse("127.0.0.2");

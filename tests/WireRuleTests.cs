@@ -2,7 +2,7 @@ using SunshineMultiplayer.Client.Core;
 
 namespace MIRETO.Tests;
 
-/// <summary>J15, J16, J17: the rules that read wire snapshots — Manhunt, proximity voice, fruit hold.</summary>
+/// <summary>The rules that read wire snapshots — Manhunt, proximity voice, fruit hold.</summary>
 public sealed class WireRuleTests
 {
     private const GameModeFlags Countdown = GameModeFlags.GraceActive;
